@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace FileEncryptor
+{
+    public class AesEncryption
+    {
+        public static byte[] generateKey(string password, string salt, int keySize)
+        {
+            //Uses RFC 2898 to generate the key
+            byte[] saltByte = Encoding.ASCII.GetBytes(salt) as byte[];
+            Rfc2898DeriveBytes rfc2298 = new Rfc2898DeriveBytes(password, saltByte);
+            return rfc2298.GetBytes(keySize / 8);
+        }
+
+        //Conversion methods to change hex based strings to byte array and the reverse
+        public static string ByteArrayToString(byte[] ba)
+        {
+            string hex = BitConverter.ToString(ba);
+            return hex.Replace("-", "");
+        }
+        public static byte[] StringToByteArray(String hex)
+        {
+            int NumberChars = hex.Length;
+            byte[] bytes = new byte[NumberChars / 2];
+            for (int i = 0; i < NumberChars; i += 2)
+                bytes[i / 2] = Convert.ToByte(hex.Substring(i, 2), 16);
+            return bytes;
+        }
+
+        //encrypt method that takes password and plain text to return a encrypted string
+        public static string Encrypt(string plainText, string password)
+        {
+            string salt = "s@1tValue";
+            string iv = "1234567890123456";
+            int keySize = 128;
+
+            byte[] plain = Encoding.UTF8.GetBytes(plainText);
+            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] key = generateKey(password, salt, keySize);
+            byte[] encrypted = Encrypt(plain, key, iiiv);
+            string cipherText = ByteArrayToString(encrypted);
+            return cipherText;
+        }
+
+        public static void encryptFile(String password, String inFile, String outFile)
+        {
+            string salt = "s@1tValue";
+            string iv = "1234567890123456";
+            int keySize = 128;
+
+            byte[] plain = readBytesFromFile(inFile);
+            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] key = generateKey(password, salt, keySize);
+            byte[] encrypted = Encrypt(plain, key, iiiv);
+            writeBytesToFile(outFile, encrypted);
+        }
+
+        public static void decryptFile(String password, String inFile, String outFile)
+        {
+            string salt = "s@1tValue";
+            string iv = "1234567890123456";
+            int keySize = 128;
+            byte[] encrypted = readBytesFromFile(inFile);
+            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] key = generateKey(password, salt, keySize);
+            byte[] plain = Decrypt(encrypted, key, iiiv);
+            writeBytesToFile(outFile, plain);
+        }
+
+        public static byte[] readBytesFromFile(String file)
+        {
+            FileStream inFile = new FileStream(file, System.IO.FileMode.Open,
+               System.IO.FileAccess.Read);
+            try
+            {
+                byte[] ret = new byte[inFile.Length];
+                int count = (int)inFile.Length;
+                int offset = 0;
+
+                while (count > 0)
+                {
+                    int bytesRead = inFile.Read(ret, offset, count);
+                    if (bytesRead == 0)
+                        break;
+                    offset += bytesRead;
+                    count -= bytesRead;
+                }
+                count = ret.Length;
+                return ret;
+            }
+            finally
+            {
+                if (inFile != null)
+                    inFile.Dispose();
+            }
+        }
+
+        public static void writeBytesToFile(String file, Byte[] bytes)
+        {
+            using (FileStream outFile = new FileStream(file, System.IO.FileMode.Create,
+               System.IO.FileAccess.Write))
+                outFile.Write(bytes, 0, bytes.Length);
+        }
+
+
+        public static byte[] Encrypt(byte[] plainTextBytes, byte[] keyBytes, byte[] initVectorBytes)
+        {
+            var symmetricKey = new AesCryptoServiceProvider();
+            symmetricKey.Mode = CipherMode.OFB;
+
+            var encryptor = symmetricKey.CreateEncryptor(keyBytes, initVectorBytes);
+            byte[] cipherTextBytes;
+
+            using (var memoryStream = new MemoryStream())
+            {
+                using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
+                {
+                    cryptoStream.Write(plainTextBytes, 0, plainTextBytes.Length);
+                    cryptoStream.FlushFinalBlock();
+                    cipherTextBytes = memoryStream.ToArray();
+                    memoryStream.Close();  
+                    cryptoStream.Close();
+                }
+            }
+
+             return cipherTextBytes;
+        }
+
+
+        public static string Decrypt(string cipherText, string password)
+        {
+            string salt = "s@1tValue";
+            string iv = "1234567890123456";
+            int keySize = 128;
+
+            byte[] encrypted = StringToByteArray(cipherText as String);
+            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] key = generateKey(password, salt, keySize);
+            byte[] plain = Decrypt(encrypted, key, iiiv);
+            string decrypted = Encoding.UTF8.GetString(plain);
+            return decrypted;
+        }
+
+        public static byte[] Decrypt(byte[] cipherTextBytes, byte[] keyBytes, byte[] initVectorBytes)
+        {
+            var symmetricKey = new AesCryptoServiceProvider();
+            symmetricKey.Mode = CipherMode.OFB;
+
+            var decryptor = symmetricKey.CreateDecryptor(keyBytes, initVectorBytes);
+
+            var plainTextBytes = new byte[cipherTextBytes.Length];
+
+            using (var memoryStream = new MemoryStream(cipherTextBytes))
+            {
+                using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
+                {
+                    int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                    memoryStream.Close();
+                    cryptoStream.Close();
+                }
+            }
+
+            return plainTextBytes;
+        }
+
+    }
+}
