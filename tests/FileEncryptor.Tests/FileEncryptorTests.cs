@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace FileEncryptor.Tests
@@ -29,15 +28,19 @@ namespace FileEncryptor.Tests
         }
 
         [Fact]
-        public void CommandLineEncryptsAFile()
+        public void CommandLineEncryptsAFileThatDecryptFileTurnsBack()
         {
             string dir = Directory.CreateTempSubdirectory().FullName;
-            string inFile = Path.Combine(dir, "in.txt"), outFile = Path.Combine(dir, "out.bin");
+            string inFile = Path.Combine(dir, "in.txt"), outFile = Path.Combine(dir, "out.bin"), back = Path.Combine(dir, "back.txt");
             File.WriteAllText(inFile, Plain);
 
             RunProgram("secret", inFile, outFile);
 
             Assert.Equal(Expected, Convert.ToHexString(File.ReadAllBytes(outFile)));
+            AesEncryption.decryptFile("secret", outFile, back);
+            Assert.Equal(Plain, File.ReadAllText(back));
+            AesEncryption.encryptFile("secret", inFile, back);
+            Assert.Equal(Expected, Convert.ToHexString(File.ReadAllBytes(back)));
         }
 
         [Fact]
@@ -50,6 +53,17 @@ namespace FileEncryptor.Tests
 
             Assert.Contains("Usage: FileEncryptor password infile outfile", output);
             Assert.False(File.Exists(outFile));
+        }
+
+        [Fact]
+        public void TextEncryptedToHexDecryptsBackOnlyWithTheRightPassword()
+        {
+            const string text = "naïve café";
+
+            string hex = AesEncryption.Encrypt(text, "pw");
+
+            Assert.Equal(text, AesEncryption.Decrypt(hex, "pw"));
+            Assert.Throws<Org.BouncyCastle.Crypto.InvalidCipherTextException>(() => AesEncryption.Decrypt(hex, "wrong"));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace FileEncryptor
             byte[] plain = Encoding.UTF8.GetBytes(plainText);
             byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] encrypted = Encrypt(plain, key, iiiv);
+            byte[] encrypted = Aes.Encrypt(plain, key, iiiv);
             string cipherText = ByteArrayToString(encrypted);
             return cipherText;
         }
@@ -54,7 +54,7 @@ namespace FileEncryptor
             byte[] plain = readBytesFromFile(inFile);
             byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] encrypted = Encrypt(plain, key, iiiv);
+            byte[] encrypted = Aes.Encrypt(plain, key, iiiv);
             writeBytesToFile(outFile, encrypted);
         }
 
@@ -66,7 +66,7 @@ namespace FileEncryptor
             byte[] encrypted = readBytesFromFile(inFile);
             byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] plain = Decrypt(encrypted, key, iiiv);
+            byte[] plain = Aes.Decrypt(encrypted, key, iiiv);
             writeBytesToFile(outFile, plain);
         }
 
@@ -139,7 +139,7 @@ namespace FileEncryptor
             byte[] encrypted = StringToByteArray(cipherText as String);
             byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] plain = Decrypt(encrypted, key, iiiv);
+            byte[] plain = Aes.Decrypt(encrypted, key, iiiv);
             string decrypted = Encoding.UTF8.GetString(plain);
             return decrypted;
         }
