@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace FileEncryptor.Tests
@@ -63,6 +64,10 @@ namespace FileEncryptor.Tests
             string hex = AesEncryption.Encrypt(text, "pw");
 
             Assert.Equal(text, AesEncryption.Decrypt(hex, "pw"));
+            byte[] key = AesEncryption.generateKey("pw", "s@1tValue", 128), iv = Encoding.ASCII.GetBytes("1234567890123456");
+            byte[] encrypted = AesEncryption.Encrypt(Encoding.UTF8.GetBytes(text), key, iv);
+            Assert.Equal(hex, AesEncryption.ByteArrayToString(encrypted));
+            Assert.Equal(text, Encoding.UTF8.GetString(AesEncryption.Decrypt(encrypted, key, iv)));
             Assert.Throws<Org.BouncyCastle.Crypto.InvalidCipherTextException>(() => AesEncryption.Decrypt(hex, "wrong"));
         }
     }

@@ -108,25 +108,7 @@ namespace FileEncryptor
 
         public static byte[] Encrypt(byte[] plainTextBytes, byte[] keyBytes, byte[] initVectorBytes)
         {
-            var symmetricKey = new AesCryptoServiceProvider();
-            symmetricKey.Mode = CipherMode.OFB;
-
-            var encryptor = symmetricKey.CreateEncryptor(keyBytes, initVectorBytes);
-            byte[] cipherTextBytes;
-
-            using (var memoryStream = new MemoryStream())
-            {
-                using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
-                {
-                    cryptoStream.Write(plainTextBytes, 0, plainTextBytes.Length);
-                    cryptoStream.FlushFinalBlock();
-                    cipherTextBytes = memoryStream.ToArray();
-                    memoryStream.Close();  
-                    cryptoStream.Close();
-                }
-            }
-
-             return cipherTextBytes;
+            return Aes.Encrypt(plainTextBytes, keyBytes, initVectorBytes);
         }
 
 
@@ -146,24 +128,7 @@ namespace FileEncryptor
 
         public static byte[] Decrypt(byte[] cipherTextBytes, byte[] keyBytes, byte[] initVectorBytes)
         {
-            var symmetricKey = new AesCryptoServiceProvider();
-            symmetricKey.Mode = CipherMode.OFB;
-
-            var decryptor = symmetricKey.CreateDecryptor(keyBytes, initVectorBytes);
-
-            var plainTextBytes = new byte[cipherTextBytes.Length];
-
-            using (var memoryStream = new MemoryStream(cipherTextBytes))
-            {
-                using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
-                {
-                    int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
-                    memoryStream.Close();
-                    cryptoStream.Close();
-                }
-            }
-
-            return plainTextBytes;
+            return Aes.Decrypt(cipherTextBytes, keyBytes, initVectorBytes);
         }
 
     }
