@@ -64,9 +64,9 @@ namespace FileEncryptor
             int keySize = 128;
 
             byte[] plain = Encoding.UTF8.GetBytes(plainText);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = GenerateKey(password, salt, keySize);
-            byte[] encrypted = Encrypt(plain, key, iiiv);
+            byte[] encrypted = Encrypt(plain, key, ivBytes);
             string cipherText = ByteArrayToString(encrypted);
             return cipherText;
         }
@@ -78,9 +78,9 @@ namespace FileEncryptor
             int keySize = 128;
 
             byte[] encrypted = StringToByteArray(cipherText as String);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = GenerateKey(password, salt, keySize);
-            byte[] plain = Decrypt(encrypted, key, iiiv);
+            byte[] plain = Decrypt(encrypted, key, ivBytes);
             string decrypted = System.Text.Encoding.UTF8.GetString(plain);
             return decrypted;
         }
@@ -107,9 +107,9 @@ namespace FileEncryptor
             int keySize = 128;
 
             byte[] plain = readBytesFromFile(inFile);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = GenerateKey(password, salt, keySize);
-            byte[] encrypted = Encrypt(plain, key, iiiv);
+            byte[] encrypted = Encrypt(plain, key, ivBytes);
             writeBytesToFile(outFile, encrypted);
         }
 
@@ -119,9 +119,9 @@ namespace FileEncryptor
             string iv = "1234567890123456";
             int keySize = 128;
             byte[] encrypted = readBytesFromFile(inFile);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = GenerateKey(password, salt, keySize);
-            byte[] plain = Decrypt(encrypted, key, iiiv);
+            byte[] plain = Decrypt(encrypted, key, ivBytes);
             writeBytesToFile(outFile, plain);
         }
 

@@ -38,9 +38,9 @@ namespace FileEncryptor
             int keySize = 128;
 
             byte[] plain = Encoding.UTF8.GetBytes(plainText);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] encrypted = Aes.Encrypt(plain, key, iiiv);
+            byte[] encrypted = Aes.Encrypt(plain, key, ivBytes);
             string cipherText = ByteArrayToString(encrypted);
             return cipherText;
         }
@@ -52,9 +52,9 @@ namespace FileEncryptor
             int keySize = 128;
 
             byte[] plain = readBytesFromFile(inFile);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] encrypted = Aes.Encrypt(plain, key, iiiv);
+            byte[] encrypted = Aes.Encrypt(plain, key, ivBytes);
             writeBytesToFile(outFile, encrypted);
         }
 
@@ -64,9 +64,9 @@ namespace FileEncryptor
             string iv = "1234567890123456";
             int keySize = 128;
             byte[] encrypted = readBytesFromFile(inFile);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] plain = Aes.Decrypt(encrypted, key, iiiv);
+            byte[] plain = Aes.Decrypt(encrypted, key, ivBytes);
             writeBytesToFile(outFile, plain);
         }
 
@@ -119,9 +119,9 @@ namespace FileEncryptor
             int keySize = 128;
 
             byte[] encrypted = StringToByteArray(cipherText as String);
-            byte[] iiiv = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
-            byte[] plain = Aes.Decrypt(encrypted, key, iiiv);
+            byte[] plain = Aes.Decrypt(encrypted, key, ivBytes);
             string decrypted = Encoding.UTF8.GetString(plain);
             return decrypted;
         }
