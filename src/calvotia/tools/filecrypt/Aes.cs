@@ -15,11 +15,11 @@ namespace FileEncryptor
     {
         public static byte[] GenerateKey(string password, string salt, int keySize)
         {
-            Org.BouncyCastle.Crypto.PbeParametersGenerator pkcs12 = new Pkcs5S2ParametersGenerator();
+            Org.BouncyCastle.Crypto.PbeParametersGenerator generator = new Pkcs5S2ParametersGenerator();
             byte[] pwBytes = System.Text.Encoding.UTF8.GetBytes(password);
             byte[] saltBytes = System.Text.Encoding.UTF8.GetBytes(salt);
-            pkcs12.Init(pwBytes, saltBytes, 1000);
-            KeyParameter keyparam = (KeyParameter)pkcs12.GenerateDerivedParameters("AES128", keySize);
+            generator.Init(pwBytes, saltBytes, 1000);
+            KeyParameter keyparam = (KeyParameter)generator.GenerateDerivedParameters("AES128", keySize);
             byte[] keyBytes = keyparam.GetKey();
             return keyBytes;
         }

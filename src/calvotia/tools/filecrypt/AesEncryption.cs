@@ -11,8 +11,8 @@ namespace FileEncryptor
         {
             //Uses RFC 2898 to generate the key
             byte[] saltByte = Encoding.ASCII.GetBytes(salt) as byte[];
-            Rfc2898DeriveBytes rfc2298 = new Rfc2898DeriveBytes(password, saltByte);
-            return rfc2298.GetBytes(keySize / 8);
+            Rfc2898DeriveBytes rfc2898 = new Rfc2898DeriveBytes(password, saltByte);
+            return rfc2898.GetBytes(keySize / 8);
         }
 
         //Conversion methods to change hex based strings to byte array and the reverse
