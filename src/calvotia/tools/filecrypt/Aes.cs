@@ -77,7 +77,7 @@ namespace FileEncryptor
             string iv = "1234567890123456";
             int keySize = 128;
 
-            byte[] encrypted = StringToByteArray(cipherText as String);
+            byte[] encrypted = StringToByteArray(cipherText);
             byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = GenerateKey(password, salt, keySize);
             byte[] plain = Decrypt(encrypted, key, ivBytes);

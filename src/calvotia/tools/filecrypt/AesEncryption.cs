@@ -10,7 +10,7 @@ namespace FileEncryptor
         public static byte[] generateKey(string password, string salt, int keySize)
         {
             //Uses RFC 2898 to generate the key
-            byte[] saltByte = Encoding.ASCII.GetBytes(salt) as byte[];
+            byte[] saltByte = Encoding.ASCII.GetBytes(salt);
             Rfc2898DeriveBytes rfc2898 = new Rfc2898DeriveBytes(password, saltByte);
             return rfc2898.GetBytes(keySize / 8);
         }
@@ -118,7 +118,7 @@ namespace FileEncryptor
             string iv = "1234567890123456";
             int keySize = 128;
 
-            byte[] encrypted = StringToByteArray(cipherText as String);
+            byte[] encrypted = StringToByteArray(cipherText);
             byte[] ivBytes = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] key = generateKey(password, salt, keySize);
             byte[] plain = Aes.Decrypt(encrypted, key, ivBytes);
